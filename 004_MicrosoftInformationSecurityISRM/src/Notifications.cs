@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Data.Common;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Microsoft.Practices.EnterpriseLibrary.Validation;
-using Microsoft.InformationSecurity.ISRM.TaskManagment.TaskMessages;
+using Messages = Microsoft.InformationSecurity.Risk.ResourceMessages.ReadResourceMessage;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 
