@@ -1,13 +1,15 @@
 #!/bin/bash
 # Starts or stops the servers that Back end needs on this machine, all on 127.0.0.1:
 #   db   - MariaDB (its data under .run/mysql) with the ISRM database of 004's script
-#   usage: scripts/services.sh start|stop [db ...]   (no names: all of them)
+#   sql  - the SQL Server stand-in (stubs/SqlServer) on port 1433, relaying to MariaDB
+#   web  - the ISRM web application: nginx on port 8080 over fastcgi-mono-server4
+#   usage: scripts/services.sh start|stop [db sql web ...]   (no names: all of them)
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
 run=$root/.run
 mkdir -p "$run"
 action=$1; shift || true
-names=${*:-db}
+names=${*:-db sql web}
 
 running() { [ -f "$run/$1.pid" ] && kill -0 "$(cat "$run/$1.pid")" 2>/dev/null; }
 
@@ -20,6 +22,25 @@ start_db() {
     --pid-file="$run/mysql.pid" --log-error="$run/mysql.log" >/dev/null 2>&1 &
   for i in $(seq 60); do mariadb -uroot --socket="$run/mysql.sock" -e 'select 1' >/dev/null 2>&1 && break; sleep 0.5; done
   mariadb -uroot --socket="$run/mysql.sock" -e "CREATE USER IF NOT EXISTS 'isrm'@'127.0.0.1' IDENTIFIED BY 'isrm'; GRANT ALL ON *.* TO 'isrm'@'127.0.0.1';"
+  mariadb -uroot --socket="$run/mysql.sock" <"$root/004_MicrosoftInformationSecurityISRM/db/ISRM.sql"
+}
+
+start_sql() {
+  running sql && return
+  dotnet "$root/stubs/SqlServer/bin/Debug/SqlServer.dll" >"$run/sql.log" 2>&1 &
+  echo $! >"$run/sql.pid"
+  for i in $(seq 60); do (echo >/dev/tcp/127.0.0.1/1433) 2>/dev/null && break; sleep 0.5; done
+}
+
+start_web() {
+  running fastcgi && return
+  web=$root/003_MicrosoftInformationSecurityRisk/src
+  sed -e "s|@RUN@|$run|g" -e "s|@WEB@|$web|g" "$root/scripts/nginx.conf" >"$run/nginx.conf"
+  MONO_IOMAP=all fastcgi-mono-server4 --applications=/:"$web" --socket=tcp:127.0.0.1:9000 \
+    --logfile="$run/fastcgi.log" --printlog >>"$run/fastcgi.log" 2>&1 &
+  echo $! >"$run/fastcgi.pid"
+  nginx -c "$run/nginx.conf"
+  for i in $(seq 60); do curl -s -o /dev/null http://127.0.0.1:8080/ && break; sleep 0.5; done
 }
 
 stop_pid() { [ -f "$run/$1.pid" ] && kill "$(cat "$run/$1.pid")" 2>/dev/null; rm -f "$run/$1.pid"; }
@@ -28,6 +49,10 @@ for n in $names; do
   case "$action-$n" in
     start-db) start_db ;;
     stop-db) stop_pid mysql ;;
-    *) echo "usage: $0 start|stop [db]"; exit 2 ;;
+    start-sql) start_sql ;;
+    stop-sql) stop_pid sql ;;
+    start-web) start_web ;;
+    stop-web) stop_pid nginx; stop_pid fastcgi ;;
+    *) echo "usage: $0 start|stop [db sql web]"; exit 2 ;;
   esac
 done

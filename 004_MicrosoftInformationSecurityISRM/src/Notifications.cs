@@ -87,9 +87,10 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.Classes
             }
             catch (SqlException ex)
             {
-                // A known database message is returned as an ArgumentException; any other
+                // The first error's text is the key the procedure raised (Message may join every
+                // error). A known database message is returned as an ArgumentException; any other
                 // SqlException is rethrown unchanged with its stack trace.
-                string message = Messages.GetDatabaseMessage(ex.Message);
+                string message = Messages.GetDatabaseMessage(ex.Errors[0].Message);
                 if (!string.IsNullOrEmpty(message))
                 {
                     throw new ArgumentException(message);
@@ -139,7 +140,7 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.Classes
             }
             catch (SqlException ex)
             {
-                string message = Messages.GetDatabaseMessage(ex.Message);
+                string message = Messages.GetDatabaseMessage(ex.Errors[0].Message);
                 if (!string.IsNullOrEmpty(message))
                 {
                     throw new ArgumentException(message);
@@ -224,7 +225,7 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.Classes
             }
             catch (SqlException ex)
             {
-                string message = Messages.GetDatabaseMessage(ex.Message);
+                string message = Messages.GetDatabaseMessage(ex.Errors[0].Message);
                 if (!string.IsNullOrEmpty(message))
                 {
                     throw new ArgumentException(message);
@@ -273,7 +274,7 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.Classes
             }
             catch (SqlException ex)
             {
-                string message = Messages.GetDatabaseMessage(ex.Message);
+                string message = Messages.GetDatabaseMessage(ex.Errors[0].Message);
                 if (!string.IsNullOrEmpty(message))
                 {
                     throw new ArgumentException(message);
@@ -808,7 +809,7 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.Classes
             }
             catch (SqlException ex)
             {
-                string message = Messages.GetDatabaseMessage(ex.Message);
+                string message = Messages.GetDatabaseMessage(ex.Errors[0].Message);
                 if (!string.IsNullOrEmpty(message))
                 {
                     throw new ArgumentException(message);
@@ -861,7 +862,7 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.Classes
             }
             catch (SqlException ex)
             {
-                string message = Messages.GetDatabaseMessage(ex.Message);
+                string message = Messages.GetDatabaseMessage(ex.Errors[0].Message);
                 if (!string.IsNullOrEmpty(message))
                 {
                     throw new ArgumentException(message);
@@ -919,7 +920,7 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.Classes
             }
             catch (SqlException ex)
             {
-                string message = Messages.GetDatabaseMessage(ex.Message);
+                string message = Messages.GetDatabaseMessage(ex.Errors[0].Message);
                 if (!string.IsNullOrEmpty(message))
                 {
                     throw new ArgumentException(message);
