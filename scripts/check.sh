@@ -6,7 +6,7 @@ root=$(cd "$(dirname "$0")/.." && pwd)
 cd "$root"
 scripts/install.sh
 dotnet build Backend.slnx
-scripts/services.sh start
+ISRM_RESET=1 scripts/services.sh start
 trap 'scripts/services.sh stop' EXIT
 mkdir -p .run
 dotnet test Backend.slnx --no-build 2>&1 | tee .run/test.log || true

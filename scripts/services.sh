@@ -2,14 +2,15 @@
 # Starts or stops the servers that Back end needs on this machine, all on 127.0.0.1:
 #   db   - MariaDB (its data under .run/mysql) with the ISRM database of 004's script
 #   sql  - the SQL Server stand-in (stubs/SqlServer) on port 1433, relaying to MariaDB
+#   smtp - an SMTP server on port 25 (python3-aiosmtpd) keeping each mail in the Maildir .run/mail
 #   web  - the ISRM web application: nginx on port 8080 over fastcgi-mono-server4
-#   usage: scripts/services.sh start|stop [db sql web ...]   (no names: all of them)
+#   usage: scripts/services.sh start|stop [db sql smtp web ...]   (no names: all of them)
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
 run=$root/.run
 mkdir -p "$run"
 action=$1; shift || true
-names=${*:-db sql web}
+names=${*:-db sql smtp web}
 
 running() { [ -f "$run/$1.pid" ] && kill -0 "$(cat "$run/$1.pid")" 2>/dev/null; }
 
@@ -22,6 +23,8 @@ start_db() {
     --pid-file="$run/mysql.pid" --log-error="$run/mysql.log" >/dev/null 2>&1 &
   for i in $(seq 60); do mariadb -uroot --socket="$run/mysql.sock" -e 'select 1' >/dev/null 2>&1 && break; sleep 0.5; done
   mariadb -uroot --socket="$run/mysql.sock" -e "CREATE USER IF NOT EXISTS 'isrm'@'127.0.0.1' IDENTIFIED BY 'isrm'; GRANT ALL ON *.* TO 'isrm'@'127.0.0.1';"
+  # ISRM_RESET=1 starts from an empty ISRM database (the test command does).
+  [ -z "$ISRM_RESET" ] || mariadb -uroot --socket="$run/mysql.sock" -e "DROP DATABASE IF EXISTS ISRM"
   mariadb -uroot --socket="$run/mysql.sock" <"$root/004_MicrosoftInformationSecurityISRM/db/ISRM.sql"
 }
 
@@ -30,6 +33,13 @@ start_sql() {
   dotnet "$root/stubs/SqlServer/bin/Debug/SqlServer.dll" >"$run/sql.log" 2>&1 &
   echo $! >"$run/sql.pid"
   for i in $(seq 60); do (echo >/dev/tcp/127.0.0.1/1433) 2>/dev/null && break; sleep 0.5; done
+}
+
+start_smtp() {
+  running smtp && return
+  /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$run/mail" >"$run/smtp.log" 2>&1 &
+  echo $! >"$run/smtp.pid"
+  for i in $(seq 60); do (echo >/dev/tcp/127.0.0.1/25) 2>/dev/null && break; sleep 0.5; done
 }
 
 start_web() {
@@ -51,8 +61,10 @@ for n in $names; do
     stop-db) stop_pid mysql ;;
     start-sql) start_sql ;;
     stop-sql) stop_pid sql ;;
+    start-smtp) start_smtp ;;
+    stop-smtp) stop_pid smtp ;;
     start-web) start_web ;;
     stop-web) stop_pid nginx; stop_pid fastcgi ;;
-    *) echo "usage: $0 start|stop [db sql web]"; exit 2 ;;
+    *) echo "usage: $0 start|stop [db sql smtp web]"; exit 2 ;;
   esac
 done

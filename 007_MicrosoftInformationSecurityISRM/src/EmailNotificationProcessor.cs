@@ -34,8 +34,9 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
         // service account.
         SmtpClient smtpClient = new SmtpClient(ServiceConfiguration.SmtpServer);
 
-        //We want to use the credentials of the user running the service
-        smtpClient.UseDefaultCredentials = true;
+        //We want to use the credentials of the user running the service (set as
+        //UseDefaultCredentials does, which Mono doesn't implement)
+        smtpClient.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
         smtpClient.Send(emailMessage);
       }
     }

@@ -53,12 +53,12 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
     }
 
     /// <summary>
-    /// This value normally ends with a separator, so file names from the config are appended
-    /// directly.
+    /// Ends with a separator, so file names from the config are appended directly; mono-service
+    /// gives the base directory without one.
     /// </summary>
     public static string ServiceExecutableDirectory
     {
-      get { return AppDomain.CurrentDomain.BaseDirectory; }
+      get { return AppDomain.CurrentDomain.BaseDirectory.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar; }
     }
 
     /// <summary>
