@@ -3,14 +3,15 @@
 #   db   - MariaDB (its data under .run/mysql) with the ISRM database of 004's script
 #   sql  - the SQL Server stand-in (stubs/SqlServer) on port 1433, relaying to MariaDB
 #   smtp - an SMTP server on port 25 (python3-aiosmtpd) keeping each mail in the Maildir .run/mail
+#   wcf  - the stand-in host of the AuthZ, task and risk services (stubs/Services) on port 8090
 #   web  - the ISRM web application: nginx on port 8080 over fastcgi-mono-server4
-#   usage: scripts/services.sh start|stop [db sql smtp web ...]   (no names: all of them)
+#   usage: scripts/services.sh start|stop [db sql smtp wcf web ...]   (no names: all of them)
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
 run=$root/.run
 mkdir -p "$run"
 action=$1; shift || true
-names=${*:-db sql smtp web}
+names=${*:-db sql smtp wcf web}
 
 running() { [ -f "$run/$1.pid" ] && kill -0 "$(cat "$run/$1.pid")" 2>/dev/null; }
 
@@ -42,6 +43,13 @@ start_smtp() {
   for i in $(seq 60); do (echo >/dev/tcp/127.0.0.1/25) 2>/dev/null && break; sleep 0.5; done
 }
 
+start_wcf() {
+  running wcf && return
+  mono "$root/stubs/Services/bin/Debug/Services.exe" >"$run/wcf.log" 2>&1 &
+  echo $! >"$run/wcf.pid"
+  for i in $(seq 60); do (echo >/dev/tcp/127.0.0.1/8090) 2>/dev/null && break; sleep 0.5; done
+}
+
 start_web() {
   running fastcgi && return
   web=$root/003_MicrosoftInformationSecurityRisk/src
@@ -63,8 +71,10 @@ for n in $names; do
     stop-sql) stop_pid sql ;;
     start-smtp) start_smtp ;;
     stop-smtp) stop_pid smtp ;;
+    start-wcf) start_wcf ;;
+    stop-wcf) stop_pid wcf ;;
     start-web) start_web ;;
     stop-web) stop_pid nginx; stop_pid fastcgi ;;
-    *) echo "usage: $0 start|stop [db sql smtp web]"; exit 2 ;;
+    *) echo "usage: $0 start|stop [db sql smtp wcf web]"; exit 2 ;;
   esac
 done
