@@ -224,9 +224,9 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Widgets
             result.FieldName = "Risk Created Date";
             result.Operator = "Between"; 
             result.Values = new string[] { filterDateStart, filterDateEnd };
-            // The parameters are added only on the row call. The count call does not get them
-            // here.
-            if (!e.ExecutingSelectCount)
+            // The parameters are added on the row call, and on a count call that has none yet
+            // (Mono's ObjectDataSource hands the count call a dictionary of its own).
+            if (!e.ExecutingSelectCount || e.InputParameters.Count == 0)
             {
                 e.Arguments.MaximumRows = gridMyRisks.PageSize;
                 // 1-based start row. For example, PageIndex 1 with PageSize 5 gives StartRowIndex

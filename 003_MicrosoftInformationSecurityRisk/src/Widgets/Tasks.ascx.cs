@@ -210,8 +210,9 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Widgets
             result.Values = new string[] { ((CISFIdentity)Page.User.Identity).PersonId.ToString() };
 
             // ObjectDataSource raises Selecting twice, once for the count and once for the rows.
-            // Parameters are added only on the row call, so the count method must not need them.
-            if (!e.ExecutingSelectCount)
+            // Parameters are added on the row call, and on a count call that has none yet (Mono's
+            // ObjectDataSource hands the count call a dictionary of its own).
+            if (!e.ExecutingSelectCount || e.InputParameters.Count == 0)
             {
                 e.Arguments.MaximumRows = gridMyTasks.PageSize;
                 // The service takes a 1-based start row. For example, PageIndex 2 with PageSize 10
