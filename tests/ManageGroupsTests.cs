@@ -76,6 +76,16 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void TheUpdateTimesGetTheUtcToLocalBehaviourThatScriptManagerServes()
+        {
+            WebForm page = WebForm.Open(Page, @"CORP\jdoe");
+            Assert.Matches(@"UTCToLocalExtenderBehavior, \{""DateTimeFormatString"":""g""\}, null, null, \$get\(""[^""]*lblUpdated", page.Html);
+            string scripts = string.Concat(Regex.Matches(page.Html, "src=\"/(ScriptResource.axd[^\"]*)\"").Cast<Match>()
+                .Select(script => WebForm.Open(System.Net.WebUtility.HtmlDecode(script.Groups[1].Value), @"CORP\jdoe").Html));
+            Assert.Contains("UTCToLocalExtenderBehavior.registerClass(", scripts);
+        }
+
+        [Fact]
         public void TheComparersSortByTheirColumnInEitherDirection()
         {
             var groups = new List<Group>

@@ -1,5 +1,6 @@
 <%@ Page Language="C#" MasterPageFile="~/Site.Master" Inherits="Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Tasks.managegroups" Title="Manage Task Groups" %>
 <%@ Register Assembly="AjaxControlToolkit" Namespace="AjaxControlToolkit" TagPrefix="ajaxToolkit" %>
+<%@ Register Assembly="Microsoft.InformationSecurity.CISF.Web.AjaxExtenders" Namespace="Microsoft.InformationSecurity.CISF.Web.AjaxExtenders" TagPrefix="cisf" %>
 <asp:Content ContentPlaceHolderID="MainContent" runat="server">
     <h1><asp:Label ID="lblPageHeader" runat="server" /></h1>
     <asp:UpdateProgress ID="uprProgress" runat="server">
@@ -37,7 +38,12 @@
                     </asp:TemplateField>
                     <asp:BoundField DataField="TaskCount" HeaderText="Tasks" SortExpression="TaskCount" ReadOnly="true" />
                     <asp:BoundField DataField="LastUpdatedBy" HeaderText="Updated by" SortExpression="LastUpdatedBy" ReadOnly="true" />
-                    <asp:BoundField DataField="LastUpdatedDate" HeaderText="Updated (UTC)" SortExpression="LastUpdatedDate" ReadOnly="true" />
+                    <asp:TemplateField HeaderText="Updated" SortExpression="LastUpdatedDate">
+                        <ItemTemplate>
+                            <asp:Label ID="lblUpdated" runat="server" Text='<%# Eval("LastUpdatedDate", "{0:s}") %>' />
+                            <cisf:UTCToLocalExtenderControl ID="utcUpdated" runat="server" TargetControlID="lblUpdated" DateTimeFormatString="g" />
+                        </ItemTemplate>
+                    </asp:TemplateField>
                     <asp:BoundField DataField="ID" HeaderText="ID" ReadOnly="true" />
                 </Columns>
             </asp:GridView>
