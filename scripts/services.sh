@@ -58,7 +58,8 @@ start_web() {
     --logfile="$run/fastcgi.log" --printlog >>"$run/fastcgi.log" 2>&1 &
   echo $! >"$run/fastcgi.pid"
   nginx -c "$run/nginx.conf"
-  for i in $(seq 60); do curl -s -o /dev/null http://127.0.0.1:8080/ && break; sleep 0.5; done
+  # nginx answers 502 until fastcgi-mono-server4 takes requests
+  for i in $(seq 120); do [ "$(curl -s -o /dev/null -w '%{http_code}' http://127.0.0.1:8080/)" != 502 ] && break; sleep 0.5; done
 }
 
 stop_pid() { [ -f "$run/$1.pid" ] && kill "$(cat "$run/$1.pid")" 2>/dev/null; rm -f "$run/$1.pid"; }
