@@ -29,25 +29,13 @@ start_db() {
   mariadb -uroot --socket="$run/mysql.sock" <"$root/004_MicrosoftInformationSecurityISRM/db/ISRM.sql"
 }
 
-start_sql() {
-  running sql && return
-  dotnet "$root/stubs/SqlServer/bin/Debug/SqlServer.dll" >"$run/sql.log" 2>&1 &
-  echo $! >"$run/sql.pid"
-  for i in $(seq 60); do (echo >/dev/tcp/127.0.0.1/1433) 2>/dev/null && break; sleep 0.5; done
-}
-
-start_smtp() {
-  running smtp && return
-  /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$run/mail" >"$run/smtp.log" 2>&1 &
-  echo $! >"$run/smtp.pid"
-  for i in $(seq 60); do (echo >/dev/tcp/127.0.0.1/25) 2>/dev/null && break; sleep 0.5; done
-}
-
-start_wcf() {
-  running wcf && return
-  mono "$root/stubs/Services/bin/Debug/Services.exe" >"$run/wcf.log" 2>&1 &
-  echo $! >"$run/wcf.pid"
-  for i in $(seq 60); do (echo >/dev/tcp/127.0.0.1/8090) 2>/dev/null && break; sleep 0.5; done
+# background NAME PORT COMMAND...: runs a server in the background and waits for its port.
+background() {
+  local name=$1 port=$2; shift 2
+  running "$name" && return
+  "$@" >"$run/$name.log" 2>&1 &
+  echo $! >"$run/$name.pid"
+  for i in $(seq 60); do (echo >/dev/tcp/127.0.0.1/"$port") 2>/dev/null && break; sleep 0.5; done
 }
 
 start_web() {
@@ -68,11 +56,11 @@ for n in $names; do
   case "$action-$n" in
     start-db) start_db ;;
     stop-db) stop_pid mysql ;;
-    start-sql) start_sql ;;
+    start-sql) background sql 1433 dotnet "$root/stubs/SqlServer/bin/Debug/SqlServer.dll" ;;
     stop-sql) stop_pid sql ;;
-    start-smtp) start_smtp ;;
+    start-smtp) background smtp 25 /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:25 -c aiosmtpd.handlers.Mailbox "$run/mail" ;;
     stop-smtp) stop_pid smtp ;;
-    start-wcf) start_wcf ;;
+    start-wcf) background wcf 8090 mono "$root/stubs/Services/bin/Debug/Services.exe" ;;
     stop-wcf) stop_pid wcf ;;
     start-web) start_web ;;
     stop-web) stop_pid nginx; stop_pid fastcgi ;;
