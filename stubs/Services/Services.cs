@@ -20,12 +20,10 @@ namespace ServicesStandIn
     internal static class Rows
     {
         /// <summary>
-        /// Sorts by the named public property of T (no name: by id), then by id.
+        /// Sorts by the named public property of T, then by id.
         /// </summary>
         public static IEnumerable<T> Sort<T>(IEnumerable<T> rows, string sortField, bool descending, Func<T, int> id)
         {
-            if (string.IsNullOrEmpty(sortField))
-                return rows.OrderBy(id);
             PropertyInfo property = typeof(T).GetProperty(sortField, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
             if (property == null)
                 throw new ArgumentException("Unknown sort field '" + sortField + "'.");
@@ -109,7 +107,7 @@ namespace ServicesStandIn
                 int id = data.Groups.Count == 0 ? 1 : data.Groups.Max(g => g.ID) + 1;
                 data.Groups.Add(new Group
                 {
-                    ID = id, Name = group.Name.Trim(), Active = true, LastUpdatedBy = group.LastUpdatedBy,
+                    ID = id, Name = group.Name, Active = true, LastUpdatedBy = group.LastUpdatedBy,
                     LastUpdatedDate = DateTime.UtcNow, PersonID = group.PersonID
                 });
                 return id;
@@ -123,9 +121,9 @@ namespace ServicesStandIn
         {
             lock (data.Lock)
             {
-                CheckName(group, group == null ? 0 : group.ID);
+                CheckName(group, group.ID);
                 Group stored = Find(group.ID);
-                stored.Name = group.Name.Trim();
+                stored.Name = group.Name;
                 stored.LastUpdatedBy = group.LastUpdatedBy;
                 stored.LastUpdatedDate = DateTime.UtcNow;
                 stored.PersonID = group.PersonID;
@@ -137,8 +135,6 @@ namespace ServicesStandIn
         /// </summary>
         public void DeleteGroup(Group group)
         {
-            if (group == null)
-                throw new ArgumentNullException("group");
             lock (data.Lock)
             {
                 Group stored = Find(group.ID);
@@ -157,17 +153,12 @@ namespace ServicesStandIn
         }
 
         /// <summary>
-        /// Refuses an empty name or one that a group other than ownId already has.
+        /// Refuses a name that a group other than ownId already has.
         /// </summary>
         private void CheckName(Group group, int ownId)
         {
-            if (group == null)
-                throw new ArgumentNullException("group");
-            if (string.IsNullOrWhiteSpace(group.Name))
-                throw new ArgumentException("A group name is required.");
-            string name = group.Name.Trim();
-            if (data.Groups.Any(g => g.ID != ownId && string.Equals(g.Name, name, StringComparison.OrdinalIgnoreCase)))
-                throw new ArgumentException("A group named " + name + " already exists.");
+            if (data.Groups.Any(g => g.ID != ownId && string.Equals(g.Name, group.Name, StringComparison.OrdinalIgnoreCase)))
+                throw new ArgumentException("A group named " + group.Name + " already exists.");
         }
 
         /// <summary>
@@ -180,38 +171,24 @@ namespace ServicesStandIn
         }
 
         /// <summary>
-        /// How many tasks the search matches (the sort is checked but not needed).
+        /// How many tasks the search matches.
         /// </summary>
         public int SearchTasksCount(string field, string soperator, string[] values, string sortField, bool sortDescending, bool isTaskUser, int personID, bool isActiveTasksOnly)
         {
             lock (data.Lock)
-                return Rows.Sort(Match(field, soperator, values, isTaskUser, personID, isActiveTasksOnly), sortField, sortDescending, t => t.TaskID).Count();
+                return Match(field, soperator, values, isTaskUser, personID, isActiveTasksOnly).Count;
         }
 
         /// <summary>
-        /// The tasks whose field (AssignedTo: a person id; TaskStatus, Title: text) is "=" or "&lt;&gt;"
-        /// values[0]; no field means no filter.
+        /// The tasks whose "AssignedTo" is "=" the person id values[0].
         /// </summary>
         private List<TaskInformation> Match(string field, string soperator, string[] values, bool isTaskUser, int personID, bool isActiveTasksOnly)
         {
-            Func<TaskRecord, string> key;
-            switch (field ?? "")
-            {
-                case "": key = null; break;
-                case "AssignedTo": key = t => t.PersonId.ToString(CultureInfo.InvariantCulture); break;
-                case "TaskStatus": key = t => t.Status; break;
-                case "Title": key = t => t.Title; break;
-                default: throw new ArgumentException("Unknown search field '" + field + "'.");
-            }
-            bool equal = soperator == "=";
-            if (key != null && !equal && soperator != "<>")
-                throw new ArgumentException("Unknown search operator '" + soperator + "'.");
-            if (key != null && (values == null || values.Length == 0))
-                throw new ArgumentException("The search needs a value.");
-            string value = key == null ? null : (values[0] ?? "").Trim();
+            if (field != "AssignedTo" || soperator != "=")
+                throw new ArgumentException("Unknown search '" + field + " " + soperator + "'.");
 
             return data.Tasks
-                .Where(t => key == null || string.Equals(key(t), value, StringComparison.OrdinalIgnoreCase) == equal)
+                .Where(t => t.PersonId.ToString(CultureInfo.InvariantCulture) == values[0])
                 .Where(t => !isTaskUser || t.PersonId == personID)
                 .Where(t => !isActiveTasksOnly || !string.Equals(t.Status, "Completed", StringComparison.OrdinalIgnoreCase))
                 .Select(t => new TaskInformation
@@ -252,21 +229,14 @@ namespace ServicesStandIn
 
         /// <summary>
         /// The risks created between the dates value1 and value2 (whole days, both included, in this
-        /// machine's culture) for "Risk Created Date" "Between"; no field means no filter. With
-        /// isRoleFilter 1, only those owned by personID.
+        /// machine's culture) for "Risk Created Date" "Between". With isRoleFilter 1, only those
+        /// owned by personID.
         /// </summary>
         private List<RiskInformation> Match(string fieldName, string fieldoperator, string value1, string value2, int personID, int isRoleFilter)
         {
-            DateTime from = DateTime.MinValue, to = DateTime.MaxValue;
-            if (!string.IsNullOrEmpty(fieldName))
-            {
-                if (fieldName != "Risk Created Date")
-                    throw new ArgumentException("Unknown search field '" + fieldName + "'.");
-                if (fieldoperator != "Between")
-                    throw new ArgumentException("Unknown search operator '" + fieldoperator + "'.");
-                from = ParseDate(value1);
-                to = ParseDate(value2);
-            }
+            if (fieldName != "Risk Created Date" || fieldoperator != "Between")
+                throw new ArgumentException("Unknown search '" + fieldName + " " + fieldoperator + "'.");
+            DateTime from = ParseDate(value1), to = ParseDate(value2);
             return data.Risks
                 .Where(r => r.CreatedDate.Date >= from && r.CreatedDate.Date <= to)
                 .Where(r => isRoleFilter != 1 || r.OwnerId == personID)
