@@ -118,7 +118,7 @@ BEGIN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'DB_10201';
   END IF;
   INSERT INTO ISRM_NotificationContent (Name, Body, IsHtml, LastUpdatedBy, LastUpdatedPersonID, LastUpdatedDate)
-  VALUES (name, body, COALESCE(TRIM(isBodyHtml) IN ('True', '1'), 0), COALESCE(username, ''), personID, NOW());
+  VALUES (name, body, (isBodyHtml = 'True'), username, personID, NOW());
   SET contentID = LAST_INSERT_ID();
 END //
 
@@ -134,8 +134,8 @@ BEGIN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'DB_10201';
   END IF;
   UPDATE ISRM_NotificationContent c
-     SET c.Name = name, c.Body = body, c.IsHtml = COALESCE(TRIM(isBodyHtml) IN ('True', '1'), 0),
-         c.LastUpdatedBy = COALESCE(username, ''), c.LastUpdatedPersonID = personID, c.LastUpdatedDate = NOW()
+     SET c.Name = name, c.Body = body, c.IsHtml = (isBodyHtml = 'True'),
+         c.LastUpdatedBy = username, c.LastUpdatedPersonID = personID, c.LastUpdatedDate = NOW()
    WHERE c.ContentID = contentID;
 END //
 
@@ -179,7 +179,7 @@ BEGIN
     UPDATE ISRM_NotificationSchedule s SET s.IsDefault = 0 WHERE s.IsDefault;
   END IF;
   INSERT INTO ISRM_NotificationSchedule (Name, IsDefault, CreatedByPersonID, LastUpdatedBy, LastUpdatedPersonID, LastUpdatedDate)
-  VALUES (name, COALESCE(isDefault, 0), userID, COALESCE(username, ''), userID, NOW());
+  VALUES (name, isDefault, userID, username, userID, NOW());
   SET scheduleID = LAST_INSERT_ID();
 END //
 
@@ -198,8 +198,8 @@ BEGIN
     UPDATE ISRM_NotificationSchedule s SET s.IsDefault = 0 WHERE s.IsDefault AND s.ScheduleID <> scheduleID;
   END IF;
   UPDATE ISRM_NotificationSchedule s
-     SET s.Name = name, s.IsDefault = COALESCE(isDefault, 0), s.CreatedByPersonID = userID,
-         s.LastUpdatedBy = COALESCE(username, ''), s.LastUpdatedPersonID = userID, s.LastUpdatedDate = NOW()
+     SET s.Name = name, s.IsDefault = isDefault, s.CreatedByPersonID = userID,
+         s.LastUpdatedBy = username, s.LastUpdatedPersonID = userID, s.LastUpdatedDate = NOW()
    WHERE s.ScheduleID = scheduleID;
 END //
 
@@ -237,7 +237,7 @@ BEGIN
   END IF;
   UPDATE ISRM_NotificationSchedule s SET s.IsDefault = 0 WHERE s.IsDefault AND s.ScheduleID <> scheduleID;
   UPDATE ISRM_NotificationSchedule s
-     SET s.IsDefault = 1, s.LastUpdatedBy = COALESCE(username, ''), s.LastUpdatedPersonID = personID, s.LastUpdatedDate = NOW()
+     SET s.IsDefault = 1, s.LastUpdatedBy = username, s.LastUpdatedPersonID = personID, s.LastUpdatedDate = NOW()
    WHERE s.ScheduleID = scheduleID;
 END //
 
@@ -288,19 +288,19 @@ BEGIN
   END IF;
   IF EXISTS (SELECT 1 FROM ISRM_Notification n WHERE n.NotificationID = notificationID) THEN
     UPDATE ISRM_Notification n
-       SET n.ScheduleID = scheduleID, n.Subject = COALESCE(subject, ''), n.ContentID = contentID,
-           n.IsRecurring = COALESCE(isRecurring, 0), n.FrequencyTypeID = COALESCE(frequencyTypeID, 1),
-           n.Frequency = COALESCE(frequency, 0), n.DayOfWeek = COALESCE(dayOfWeek, 0),
-           n.DayOfMonth = COALESCE(dayOfMonth, 0), n.IsBeforeDueDate = COALESCE(isBeforeDueDate, 0),
-           n.Occurances = COALESCE(occurances, 0), n.NotificationTypeID = COALESCE(notificationTypeID, 1),
-           n.LastUpdatedBy = COALESCE(username, ''), n.LastUpdatedDate = NOW()
+       SET n.ScheduleID = scheduleID, n.Subject = subject, n.ContentID = contentID,
+           n.IsRecurring = isRecurring, n.FrequencyTypeID = frequencyTypeID,
+           n.Frequency = frequency, n.DayOfWeek = dayOfWeek,
+           n.DayOfMonth = dayOfMonth, n.IsBeforeDueDate = isBeforeDueDate,
+           n.Occurances = occurances, n.NotificationTypeID = notificationTypeID,
+           n.LastUpdatedBy = username, n.LastUpdatedDate = NOW()
      WHERE n.NotificationID = notificationID;
   ELSE
     INSERT INTO ISRM_Notification (ScheduleID, Subject, ContentID, IsRecurring, FrequencyTypeID, Frequency,
       DayOfWeek, DayOfMonth, IsBeforeDueDate, Occurances, NotificationTypeID, LastUpdatedBy, LastUpdatedDate)
-    VALUES (scheduleID, COALESCE(subject, ''), contentID, COALESCE(isRecurring, 0), COALESCE(frequencyTypeID, 1),
-      COALESCE(frequency, 0), COALESCE(dayOfWeek, 0), COALESCE(dayOfMonth, 0), COALESCE(isBeforeDueDate, 0),
-      COALESCE(occurances, 0), COALESCE(notificationTypeID, 1), COALESCE(username, ''), NOW());
+    VALUES (scheduleID, subject, contentID, isRecurring, frequencyTypeID,
+      frequency, dayOfWeek, dayOfMonth, isBeforeDueDate,
+      occurances, notificationTypeID, username, NOW());
     SET notificationID = LAST_INSERT_ID();
   END IF;
 END //
@@ -316,12 +316,12 @@ BEGIN
   IF EXISTS (SELECT 1 FROM ISRM_NotificationRecipient r WHERE r.RecipientID = recipientID) THEN
     UPDATE ISRM_NotificationRecipient r
        SET r.NotificationID = notificationID, r.RecipientAddress = recipientAddress,
-           r.RecipientType = COALESCE(recipientType, 1), r.LastUpdatedBy = COALESCE(username, ''),
+           r.RecipientType = recipientType, r.LastUpdatedBy = username,
            r.LastUpdatedDate = NOW()
      WHERE r.RecipientID = recipientID;
   ELSE
     INSERT INTO ISRM_NotificationRecipient (NotificationID, RecipientAddress, RecipientType, LastUpdatedBy, LastUpdatedDate)
-    VALUES (notificationID, recipientAddress, COALESCE(recipientType, 1), COALESCE(username, ''), NOW());
+    VALUES (notificationID, recipientAddress, recipientType, username, NOW());
     SET recipientID = LAST_INSERT_ID();
   END IF;
 END //
@@ -334,7 +334,7 @@ BEGIN
     SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'DB_10220';
   END IF;
   INSERT INTO ISRM_ProcessedNotification (NotificationID, ProcessedDate)
-  VALUES (notificationID, COALESCE(processedDate, NOW()));
+  VALUES (notificationID, processedDate);
 END //
 
 -- A schedule's notifications, each with its first recipient (columns 0-16, see the view).
