@@ -26,20 +26,8 @@ namespace Backend.Tests
 
         public static int AddTask(string title, DateTime dueDate, int personID, int scheduleID)
         {
-            return Insert("INSERT INTO ISRM_Task (Title, Status, DueDate, AssignedToPersonID, ScheduleID) VALUES (@title, 'Open', @dueDate, @personID, @scheduleID)",
-                ("@title", title), ("@dueDate", dueDate), ("@personID", personID), ("@scheduleID", scheduleID));
-        }
-
-        public static void Execute(string sql, params (string name, object value)[] parameters)
-        {
-            using (var connection = new SqlConnection(ConfigurationManager.ConnectionStrings["ISRMDB"].ConnectionString))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                foreach (var (name, value) in parameters)
-                    command.Parameters.AddWithValue(name, value);
-                connection.Open();
-                command.ExecuteNonQuery();
-            }
+            return Insert("INSERT INTO ISRM_Task (Title, Status, DueDate, AssignedToPersonID, ScheduleID) VALUES (@title, @status, @dueDate, @personID, @scheduleID)",
+                ("@title", title), ("@status", "Open"), ("@dueDate", dueDate), ("@personID", personID), ("@scheduleID", scheduleID));
         }
 
         static int Insert(string sql, params (string name, object value)[] parameters)
