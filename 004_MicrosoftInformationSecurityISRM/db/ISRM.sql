@@ -247,32 +247,26 @@ CREATE PROCEDURE ISRM_spGetDefaultNotificationSchedule()
   SELECT s.ScheduleID FROM ISRM_NotificationSchedule s WHERE s.IsDefault ORDER BY s.ScheduleID LIMIT 1 //
 
 -- Schedule rows: ID, Name, IsDefault, LastUpdatedBy, LastUpdatedDate, CreatedByID, CreatedByName, TaskCount.
-DROP PROCEDURE IF EXISTS ISRM_spGetNotificationSchedules //
-CREATE PROCEDURE ISRM_spGetNotificationSchedules()
+CREATE OR REPLACE VIEW ISRM_ScheduleRow AS
   SELECT s.ScheduleID AS ID, s.Name, s.IsDefault, s.LastUpdatedBy, s.LastUpdatedDate,
          s.CreatedByPersonID AS CreatedByID, COALESCE(p.FullName, '') AS CreatedByName,
          ISRM_fnScheduleTaskCount(s.ScheduleID) AS TaskCount
-  FROM ISRM_NotificationSchedule s LEFT JOIN ISRM_Person p ON p.PersonID = s.CreatedByPersonID
-  ORDER BY s.Name //
+  FROM ISRM_NotificationSchedule s LEFT JOIN ISRM_Person p ON p.PersonID = s.CreatedByPersonID //
+
+-- All schedules (schedule rows).
+DROP PROCEDURE IF EXISTS ISRM_spGetNotificationSchedules //
+CREATE PROCEDURE ISRM_spGetNotificationSchedules()
+  SELECT * FROM ISRM_ScheduleRow v ORDER BY v.Name //
 
 -- The schedules created by person userID (same columns).
 DROP PROCEDURE IF EXISTS ISRM_spGetNotificationSchedulesByUser //
 CREATE PROCEDURE ISRM_spGetNotificationSchedulesByUser(IN userID INT)
-  SELECT s.ScheduleID AS ID, s.Name, s.IsDefault, s.LastUpdatedBy, s.LastUpdatedDate,
-         s.CreatedByPersonID AS CreatedByID, COALESCE(p.FullName, '') AS CreatedByName,
-         ISRM_fnScheduleTaskCount(s.ScheduleID) AS TaskCount
-  FROM ISRM_NotificationSchedule s LEFT JOIN ISRM_Person p ON p.PersonID = s.CreatedByPersonID
-  WHERE s.CreatedByPersonID = userID
-  ORDER BY s.Name //
+  SELECT * FROM ISRM_ScheduleRow v WHERE v.CreatedByID = userID ORDER BY v.Name //
 
 -- One schedule (same columns), or no row.
 DROP PROCEDURE IF EXISTS ISRM_spGetNotificationSchedule //
 CREATE PROCEDURE ISRM_spGetNotificationSchedule(IN scheduleID INT)
-  SELECT s.ScheduleID AS ID, s.Name, s.IsDefault, s.LastUpdatedBy, s.LastUpdatedDate,
-         s.CreatedByPersonID AS CreatedByID, COALESCE(p.FullName, '') AS CreatedByName,
-         ISRM_fnScheduleTaskCount(s.ScheduleID) AS TaskCount
-  FROM ISRM_NotificationSchedule s LEFT JOIN ISRM_Person p ON p.PersonID = s.CreatedByPersonID
-  WHERE s.ScheduleID = scheduleID //
+  SELECT * FROM ISRM_ScheduleRow v WHERE v.ID = scheduleID //
 
 -- Notifications and recipients -----------------------------------------------------------------
 
