@@ -76,8 +76,17 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Tasks
                 lstGroups = new List<Group>();
                 //create a tasks serviceclient
                 TasksServiceClient client = new TasksServiceClient();
-                //get all groups
-                lstGroups.AddRange(client.GetActiveGroups());
+                try
+                {
+                    //get all groups
+                    lstGroups.AddRange(client.GetActiveGroups());
+                }
+                catch
+                {
+                    //release the client before the error reaches Page_Error
+                    client.Abort();
+                    throw;
+                }
                 //save the viewstate
                 ViewState["Groups"] = lstGroups;
                 //close the client
@@ -266,6 +275,8 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Tasks
                     //handle any other exceptions
                     catch
                     {
+                        //a failed call may have faulted the client, which Close would then throw on
+                        client.Abort();
                         //show unknown error
                         grp.Name = old;
                         Utility.ShowMessage(Master,
@@ -360,6 +371,8 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Tasks
                     //handle any other exceptions
                     catch
                     {
+                        //a failed call may have faulted the client, which Close would then throw on
+                        client.Abort();
                         //unknown error
                         Utility.ShowMessage(Master,
                             Utility.GetResourceString("Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Resources.TaskMessages",
@@ -448,6 +461,8 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Tasks
             //handle any other exceptions
             catch
             {
+                //a failed call may have faulted the client, which Close would then throw on
+                client.Abort();
                 //show unknown error
                 Utility.ShowMessage(Master,
                     Utility.GetResourceString("Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Resources.TaskMessages",

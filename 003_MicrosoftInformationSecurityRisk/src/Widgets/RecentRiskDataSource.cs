@@ -23,8 +23,18 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Widgets
             RiskService.ManageRiskClient contentProxy = new ManageRiskClient();
 
 
-            //Call the wcf service and save the result
-            int count = contentProxy.BasicSearchRiskCount(fieldName, fieldoperator, value1, value2, personID, isRoleFilter);
+            int count;
+            try
+            {
+                //Call the wcf service and save the result
+                count = contentProxy.BasicSearchRiskCount(fieldName, fieldoperator, value1, value2, personID, isRoleFilter);
+            }
+            catch
+            {
+                //release the proxy before the error reaches the page
+                contentProxy.Abort();
+                throw;
+            }
 
             // The count is stored per request so that the RecentRisks widget can show its "No
             // Active Risks." message after binding.
@@ -44,11 +54,11 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Widgets
             // Stays null when the service denies access, and the grid then binds to no rows.
             RiskInformation[] returnData = null;
 
+            //Get the wcf proxy
+            ManageRiskClient contentProxy = new ManageRiskClient();
+
             try
             {
-                //Get the wcf proxy
-                ManageRiskClient contentProxy = new ManageRiskClient();
-
                 //Call the wcf service and save the result
                 returnData = contentProxy.BasicSearchRisk(fieldName, fieldoperator, sortField, sortAscDesc, maximumRows, startRowIndex, value1, value2, personID, isRoleFilter);
                 contentProxy.Close();
@@ -58,6 +68,7 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Widgets
                 // An access-denied fault is swallowed and the page error is cleared, so the widget
                 // renders empty instead of failing.
                 HttpContext.Current.Server.ClearError(); 
+                contentProxy.Abort();
             }
             //return the val back
             return returnData;

@@ -165,7 +165,7 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Widgets
         protected void gridMyRisks_Sorting(object sender, GridViewSortEventArgs e)
         {
             // Alternates the direction on every sort click. It starts at false on the first click,
-            // and the service receives it as sortAscDesc.
+            // and the service receives it as sortAscDesc 0 or 1.
             if (this.ViewState["GridSortDirection"] != null)
                 if (!((bool)this.ViewState["GridSortDirection"]))
                     this.ViewState["GridSortDirection"] = true;
@@ -240,12 +240,12 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Widgets
                 else
                     e.InputParameters.Add("value2", null);
                 // Before any column is clicked, rows sort by RiskCreatedDate and sortAscDesc is
-                // null.
+                // 0.
                 if (this.ViewState["SortExpression"] == null)
                     e.InputParameters.Add("sortField", "RiskCreatedDate");  
                 else
                     e.InputParameters.Add("sortField", this.ViewState["SortExpression"]);
-                e.InputParameters.Add("sortAscDesc", this.ViewState["GridSortDirection"]); 
+                e.InputParameters.Add("sortAscDesc", Convert.ToInt32(this.ViewState["GridSortDirection"])); 
                 e.InputParameters.Add("personID", ((CISFIdentity)Page.User.Identity).PersonId);
                 e.InputParameters.Add("isRoleFilter", this.ViewState["isFilter"]);
             }

@@ -116,12 +116,13 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Widgets
         {
             get
             {
-                // A missing "isactive" element reads as false, not as an error. Note that State
-                // itself is null when nothing was ever saved.
-                return State.Element("isactive") != null && bool.Parse(State.Element("isactive").Value);
+                // A missing "isactive" element, or no saved settings at all, reads as false.
+                return State != null && State.Element("isactive") != null && bool.Parse(State.Element("isactive").Value);
             }
             set
             {
+                if (State == null)
+                    m_xmlStorage = new XElement("settings");
                 if (State.Element("isactive") == null)
                     State.Add(new XElement("isactive", value));
                 else
