@@ -21,6 +21,13 @@ namespace Backend.Tests
         {
             typeof(ServiceManager).GetMethod("ProcessNotifications", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         }
+
+        public bool Validate(string subject, params string[] to)
+        {
+            var notification = new EmailNotification { Subject = subject, Body = "<p>Open tasks</p>" };
+            notification.To.AddRange(to);
+            return new EmailNotificationProcessor().Validate(notification);
+        }
     }
 
     public class NotificationsServiceTests
@@ -96,6 +103,7 @@ namespace Backend.Tests
         {
             var due = Assign("$TaskOwner$", FrequencyType.Daily, 0, 0, null);
             var sentToday = Assign("$TaskOwner$", FrequencyType.Daily, 0, 0, DateTime.Now.AddMinutes(-5));
+            var sentYesterdayLaterInTheMinute = Assign("$TaskOwner$", FrequencyType.Daily, 0, 0, DateTime.Now.AddDays(-1).AddSeconds(30));
 
             string log = BuildNow();
 
@@ -107,6 +115,7 @@ namespace Backend.Tests
             Assert.Contains("This message was sent by the ISRM notifications service.", mail.body);
             Assert.Contains("Notification # " + due.notification.ID + " has been flagged for processing", log);
             Assert.Equal(DateTime.Today, LastProcessed(due.notification).Date);
+            Assert.NotNull(Mail(sentYesterdayLaterInTheMinute.notification.Subject));
 
             Assert.Null(Mail(sentToday.notification.Subject));
             Assert.DoesNotContain("Notification # " + sentToday.notification.ID + " has", log);
@@ -117,6 +126,7 @@ namespace Backend.Tests
         {
             DaysOfWeek otherDay = Today == DaysOfWeek.Monday ? DaysOfWeek.Tuesday : DaysOfWeek.Monday;
             var weekly = Assign("lead@example.com", FrequencyType.Weekly, Today | otherDay, 0, DateTime.Today.AddDays(-8));
+            var weeklyLaterInTheMinute = Assign("$TaskOwner$", FrequencyType.Weekly, Today, 0, DateTime.Now.AddDays(-7).AddSeconds(30));
             var weeklyTooSoon = Assign("$TaskOwner$", FrequencyType.Weekly, Today, 0, DateTime.Today.AddDays(-6));
             var weeklyOtherDay = Assign("$TaskOwner$", FrequencyType.Weekly, otherDay, 0, DateTime.Today.AddDays(-8));
             var monthly = Assign("$TaskOwner$", FrequencyType.Monthly, 0, DateTime.Today.Day, DateTime.Today.AddMonths(-1));
@@ -128,10 +138,29 @@ namespace Backend.Tests
 
             Assert.Equal("lead@example.com", Mail(weekly.notification.Subject).Value.to);
             Assert.NotNull(Mail(monthly.notification.Subject));
+            Assert.NotNull(Mail(weeklyLaterInTheMinute.notification.Subject));
             foreach (var notDue in new[] { weeklyTooSoon, weeklyOtherDay, monthlyTooSoon, monthlyOtherDay })
             {
                 Assert.Null(Mail(notDue.notification.Subject));
                 Assert.True(LastProcessed(notDue.notification) < before.AddSeconds(-1));
+            }
+        }
+
+        [Fact]
+        public void AMailIsValidOnlyWithABodyASubjectUnder255AndWellFormedRecipients()
+        {
+            AppDomain domain = AppDomain.CreateDomain("validate", null, new AppDomainSetup { ApplicationBase = ServiceFolder, ConfigurationFile = ServiceFolder + "NotificationsService.exe.config" });
+            try
+            {
+                var service = (ServiceBuild)domain.CreateInstanceFromAndUnwrap(typeof(ServiceBuild).Assembly.Location, typeof(ServiceBuild).FullName);
+                Assert.True(service.Validate("Your open tasks", "jane@example.com"));
+                Assert.False(service.Validate("Your open tasks"));
+                Assert.False(service.Validate(new string('x', 255), "jane@example.com"));
+                Assert.False(service.Validate("Your open tasks", "jane@example.com", "Jane Doe"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
             }
         }
 

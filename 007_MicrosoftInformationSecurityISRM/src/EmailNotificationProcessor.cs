@@ -14,30 +14,32 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
       {
         EmailNotification emailNotificationDetails = (EmailNotification)notificationDetails;
 
-        MailMessage emailMessage = new MailMessage();
-
-        foreach (string to in emailNotificationDetails.To)
+        using (MailMessage emailMessage = new MailMessage())
         {
-          // MailAddress throws a FormatException on a malformed address, which aborts the whole
-          // processing run.
-          emailMessage.To.Add(new MailAddress(to));
+          foreach (string to in emailNotificationDetails.To)
+          {
+            // MailAddress throws a FormatException on a malformed address, which aborts the whole
+            // processing run.
+            emailMessage.To.Add(new MailAddress(to));
+          }
+
+          emailMessage.Subject = emailNotificationDetails.Subject;
+          emailMessage.Body = emailNotificationDetails.Body;
+          emailMessage.IsBodyHtml = emailNotificationDetails.IsBodyHtml;
+          emailMessage.Priority = emailNotificationDetails.Priority;
+
+          emailMessage.From = new MailAddress(ServiceConfiguration.FromEmailAddress);
+
+          // A new SmtpClient is created per message on the default port, authenticating as the
+          // service account.
+          using (SmtpClient smtpClient = new SmtpClient(ServiceConfiguration.SmtpServer))
+          {
+            //We want to use the credentials of the user running the service (set as
+            //UseDefaultCredentials does, which Mono doesn't implement)
+            smtpClient.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
+            smtpClient.Send(emailMessage);
+          }
         }
-
-        emailMessage.Subject = emailNotificationDetails.Subject;
-        emailMessage.Body = emailNotificationDetails.Body;
-        emailMessage.IsBodyHtml = emailNotificationDetails.IsBodyHtml;
-        emailMessage.Priority = emailNotificationDetails.Priority;
-
-        emailMessage.From = new MailAddress(ServiceConfiguration.FromEmailAddress);
-
-        // A new SmtpClient is created per message on the default port, authenticating as the
-        // service account.
-        SmtpClient smtpClient = new SmtpClient(ServiceConfiguration.SmtpServer);
-
-        //We want to use the credentials of the user running the service (set as
-        //UseDefaultCredentials does, which Mono doesn't implement)
-        smtpClient.Credentials = System.Net.CredentialCache.DefaultNetworkCredentials;
-        smtpClient.Send(emailMessage);
       }
     }
 
@@ -45,16 +47,18 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
     {
       if (notificationDetails != null)
       {
-        // Returns true as soon as any one of the checks passes, so most notifications pass and the
-        // regex is reached only when To is empty.
-        if (notificationDetails.Body.Length > 0) return true;
-        if (notificationDetails.Subject.Length > 0 && notificationDetails.Subject.Length < 255) return true;
-        if (notificationDetails.To.Count > 0) return true;
+        // Every check must pass: a body, a subject shorter than 255, and recipients that all
+        // match the address expression.
+        if (notificationDetails.Body.Length == 0) return false;
+        if (notificationDetails.Subject.Length == 0 || notificationDetails.Subject.Length >= 255) return false;
+        if (notificationDetails.To.Count == 0) return false;
 
         foreach (string address in notificationDetails.To)
         {
-          return !Regex.IsMatch(address, ServiceConfiguration.EmailRegularExpression);
+          if (!Regex.IsMatch(address, ServiceConfiguration.EmailRegularExpression)) return false;
         }
+
+        return true;
       }
 
       return false;

@@ -36,8 +36,8 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
     private static void serviceTimer_Elapsed(object sender, ElapsedEventArgs e)
     {
       // Stopped during processing, so a slow run cannot overlap the next tick; restarted even
-      // after an exception.
-      serviceTimer.Stop();
+      // after an exception, unless the service was stopped meanwhile.
+      ((Timer)sender).Stop();
 
       try
       {
@@ -48,16 +48,22 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
         Logger.Write(ex.ToString());
       }
 
-      serviceTimer.Start();
+      lock (sender)
+      {
+        if (serviceTimer == sender) serviceTimer.Start();
+      }
     }
 
     public static void TerminateService()
     {
       Logger.Write("Stopping the service timer");
 
-      serviceTimer.Stop();
-      serviceTimer.Enabled = false;
-      serviceTimer = null;
+      lock (serviceTimer)
+      {
+        serviceTimer.Stop();
+        serviceTimer.Enabled = false;
+        serviceTimer = null;
+      }
 
       Logger.Write("Terminating the service");
     }
@@ -86,17 +92,17 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
             switch (n.FrequencyType)
             {
               case FrequencyType.Daily:
-                // Whole days since the last run; with Frequency 2, a notification last run 1 day
-                // 23 hours ago is not due.
-                if ((now.Subtract(n.LastProcessedDate).Days) >= n.Frequency)
+                // Calendar days since the last run, whatever the time of day; with Frequency 2, a
+                // notification last run the day before yesterday is due.
+                if ((now.Date.Subtract(n.LastProcessedDate.Date).Days) >= n.Frequency)
                 {
                   n.IsDueForProcessing = true;
                 }
                 break;
               case FrequencyType.Weekly:
-                // Whole weeks since the last run, and the bit for today must be set in the
-                // DayOfWeek flags.
-                if ((now.Subtract(n.LastProcessedDate).Days / 7) >= n.Frequency && (n.DayOfWeek & FromDayOfWeekToDaysOfWeek(now.DayOfWeek)) == FromDayOfWeekToDaysOfWeek(now.DayOfWeek))
+                // Whole weeks of calendar days since the last run, and the bit for today must be set
+                // in the DayOfWeek flags.
+                if ((now.Date.Subtract(n.LastProcessedDate.Date).Days / 7) >= n.Frequency && (n.DayOfWeek & FromDayOfWeekToDaysOfWeek(now.DayOfWeek)) == FromDayOfWeekToDaysOfWeek(now.DayOfWeek))
                 {
                   n.IsDueForProcessing = true;
                 }
