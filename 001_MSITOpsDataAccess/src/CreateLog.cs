@@ -25,7 +25,7 @@ namespace MS.IT.Ops.DataAccess
 						
 				// A section with no usable entries is treated like a missing one, so every option
 				// except help needs at least one entry.
-				if(eventSourcesList == null || eventSourcesList.Count < 1)
+				if(action != "-h" && (eventSourcesList == null || eventSourcesList.Count < 1))
 						throw new Exception("Config file does not contain event log section '<eventSources>'");
 				
 				System.Collections.Specialized.NameValueCollection nvc;
