@@ -44,16 +44,22 @@ namespace Backend.Tests
             xml.Descendants("add").Single(a => (string)a.Attribute("name") == "FlatFile TraceListener").SetAttributeValue("fileName", log);
             xml.Save(config);
 
+            InService(config, service => service.Run());
+            return File.ReadAllText(log);
+        }
+
+        /// <summary>Hands a ServiceBuild in a domain of the service's folder with the given config to use.</summary>
+        static void InService(string config, Action<ServiceBuild> use)
+        {
             AppDomain domain = AppDomain.CreateDomain("service", null, new AppDomainSetup { ApplicationBase = ServiceFolder, ConfigurationFile = config });
             try
             {
-                ((ServiceBuild)domain.CreateInstanceFromAndUnwrap(typeof(ServiceBuild).Assembly.Location, typeof(ServiceBuild).FullName)).Run();
+                use((ServiceBuild)domain.CreateInstanceFromAndUnwrap(typeof(ServiceBuild).Assembly.Location, typeof(ServiceBuild).FullName));
             }
             finally
             {
                 AppDomain.Unload(domain);
             }
-            return File.ReadAllText(log);
         }
 
         /// <summary>A person with tasks on a new schedule of one notification, which was last sent at lastProcessed.</summary>
@@ -149,19 +155,13 @@ namespace Backend.Tests
         [Fact]
         public void AMailIsValidOnlyWithABodyASubjectUnder255AndWellFormedRecipients()
         {
-            AppDomain domain = AppDomain.CreateDomain("validate", null, new AppDomainSetup { ApplicationBase = ServiceFolder, ConfigurationFile = ServiceFolder + "NotificationsService.exe.config" });
-            try
+            InService(ServiceFolder + "NotificationsService.exe.config", service =>
             {
-                var service = (ServiceBuild)domain.CreateInstanceFromAndUnwrap(typeof(ServiceBuild).Assembly.Location, typeof(ServiceBuild).FullName);
                 Assert.True(service.Validate("Your open tasks", "jane@example.com"));
                 Assert.False(service.Validate("Your open tasks"));
                 Assert.False(service.Validate(new string('x', 255), "jane@example.com"));
                 Assert.False(service.Validate("Your open tasks", "jane@example.com", "Jane Doe"));
-            }
-            finally
-            {
-                AppDomain.Unload(domain);
-            }
+            });
         }
 
         [Fact]
