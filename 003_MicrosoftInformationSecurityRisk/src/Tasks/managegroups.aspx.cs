@@ -131,7 +131,7 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Tasks
                             //ask for js confirmation
                             lnkButton.OnClientClick =
                                 "return confirm('" + Utility.GetResourceString(
-                                    "Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Resources.TaskMessages", "GRP_DEL_CONFIRM", 4) + "');";
+                                    "Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Resources.TaskMessages", "GRP_DEL_CONFIRM", Utility.JavaScriptEncoding) + "');";
                     }
                 }
             }
@@ -427,13 +427,10 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Tasks
             TasksServiceClient client = new TasksServiceClient();
             // The name check above is exact and case-sensitive, so names differing only in case
             // pass here and are left to the service.
-            int newId;
             try
             {
-                //add the group and get the id from the database
-                newId = client.AddGroup(grp);
-                //set the new id
-                grp.ID = newId;
+                //add the group and set the id it gets from the database
+                grp.ID = client.AddGroup(grp);
                 //add the group to viewstate
                 lstGroups.Add(grp);
                 // The list is saved back to ViewState only after the service has returned the new

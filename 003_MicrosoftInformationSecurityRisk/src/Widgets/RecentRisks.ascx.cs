@@ -84,8 +84,7 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Widgets
             {
                 if (m_xmlStorage == null)
                 {
-                    string xmlStorage = string.Empty;
-                    xmlStorage = _WebletContainer.Restore();
+                    string xmlStorage = _WebletContainer.Restore();
                     if (!xmlStorage.Equals(string.Empty))
                         m_xmlStorage = XElement.Parse(xmlStorage);
                 }
@@ -134,8 +133,7 @@ namespace Microsoft.InformationSecurity.RiskManagement.ISRMWeb.Widgets
             StringBuilder sb = new StringBuilder();
             XmlTextWriter xtWriter = new XmlTextWriter(new StringWriter(sb));
             State.WriteTo(xtWriter);
-            string strSettings = sb.ToString();
-            _WebletContainer.Save(strSettings);
+            _WebletContainer.Save(sb.ToString());
         }
 
         //*********************************************************
