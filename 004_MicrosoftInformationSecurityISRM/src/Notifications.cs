@@ -73,7 +73,6 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.Classes
 
                 //assign output parameter values
                 command.Parameters["@contentID"].Direction = ParameterDirection.Output;
-                command.Parameters["@contentID"].Direction = ParameterDirection.Output;
 
                 // Added after the others; stored procedure parameters are matched by name, so the
                 // order does not matter.
