@@ -19,7 +19,7 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
       InitializeComponent();
     }
 
-    private System.ServiceProcess.ServiceInstaller serviceInstaller2;
+    private System.ServiceProcess.ServiceInstaller serviceInstaller;
     private ServiceProcessInstaller processInstaller;
     private System.ComponentModel.IContainer components = null;
 
@@ -28,13 +28,13 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
       // The installers are built here, not in the constructor, because the service name is only
       // known once Context.Parameters is available.
       processInstaller = new ServiceProcessInstaller();
-      serviceInstaller2 = new ServiceInstaller();
+      serviceInstaller = new ServiceInstaller();
 
       processInstaller.Account = ServiceAccount.NetworkService;
-      serviceInstaller2.StartType = ServiceStartMode.Manual;
-      serviceInstaller2.ServiceName = Context.Parameters["SERVICE_NAME"];
+      serviceInstaller.StartType = ServiceStartMode.Manual;
+      serviceInstaller.ServiceName = Context.Parameters["SERVICE_NAME"];
 
-      this.Installers.Add(serviceInstaller2);
+      this.Installers.Add(serviceInstaller);
       this.Installers.Add(processInstaller);
 
       // Registers the service before the config is touched, so the config edits are skipped if
@@ -96,11 +96,11 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
           XmlNode selectSingleNode = configFile.SelectSingleNode("/configuration/appSettings/add[@key='serviceName']");
 
           processInstaller = new ServiceProcessInstaller();
-          serviceInstaller2 = new ServiceInstaller();
+          serviceInstaller = new ServiceInstaller();
 
-          serviceInstaller2.ServiceName = selectSingleNode.Attributes["value"].Value;
+          serviceInstaller.ServiceName = selectSingleNode.Attributes["value"].Value;
 
-          this.Installers.Add(serviceInstaller2);
+          this.Installers.Add(serviceInstaller);
           this.Installers.Add(processInstaller);
         }
 
