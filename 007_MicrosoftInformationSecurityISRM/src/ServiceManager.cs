@@ -138,17 +138,15 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
         // Empty means nothing is due, so nothing is sent or recorded.
         if (notificationIDs != "")
         {
-          Dictionary<int, List<int>> notificationUsers = new Dictionary<int, List<int>>();
-
-          notificationUsers = Notifications.GetNotificationsUsers(notificationIDs);
+          Dictionary<int, List<int>> notificationUsers = Notifications.GetNotificationsUsers(notificationIDs);
 
           foreach (int key in notificationUsers.Keys)
           {
             User user = Tasks.GetUser(key);
 
-            string[] v = Array.ConvertAll<int, string>(notificationUsers[key].ToArray(), Convert.ToString);
+            string[] userNotificationIDs = Array.ConvertAll<int, string>(notificationUsers[key].ToArray(), Convert.ToString);
 
-            var tasks = Tasks.GetTasksByNotification(key, string.Join(",", v) + ",");
+            var tasks = Tasks.GetTasksByNotification(key, string.Join(",", userNotificationIDs) + ",");
 
             Logger.Write(tasks.Count.ToString() + " Tasks have been found for the user " + key.ToString());
 
@@ -161,7 +159,7 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
               notification = Notifications.GetNotification(notificationUsers[key][0]);
             }
 
-            var notificationContents = Notifications.GetUniqueNotificationContents(string.Join(",", v) + ",");
+            var notificationContents = Notifications.GetUniqueNotificationContents(string.Join(",", userNotificationIDs) + ",");
 
             foreach (var notificationContent in notificationContents)
             {
@@ -273,11 +271,11 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
           // once, with the build time.
           List<int> notificationIDsFinal = new List<int>();
 
-          foreach (var v in notificationUsers.Values)
+          foreach (var userNotificationIDs in notificationUsers.Values)
           {
-            foreach (var i in v)
+            foreach (var notificationID in userNotificationIDs)
             {
-              if (!notificationIDsFinal.Contains(i)) notificationIDsFinal.Add(i);
+              if (!notificationIDsFinal.Contains(notificationID)) notificationIDsFinal.Add(notificationID);
             }
           }
 
