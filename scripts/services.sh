@@ -1,6 +1,6 @@
 #!/bin/bash
 # Starts or stops the servers that Back end needs on this machine, all on 127.0.0.1:
-#   db   - MariaDB (its data under .run/mysql) with the ISRM database of 004's script
+#   db   - MariaDB (its data under .run/mysql) with the ISRM database of the data classes' script
 #   sql  - the SQL Server stand-in (stubs/SqlServer) on port 1433, relaying to MariaDB
 #   smtp - an SMTP server on port 25 (python3-aiosmtpd) keeping each mail in the Maildir .run/mail
 #   wcf  - the stand-in host of the AuthZ, task and risk services (stubs/Services) on port 8090
@@ -26,7 +26,7 @@ start_db() {
   mariadb -uroot --socket="$run/mysql.sock" -e "CREATE USER IF NOT EXISTS 'isrm'@'127.0.0.1' IDENTIFIED BY 'isrm'; GRANT ALL ON *.* TO 'isrm'@'127.0.0.1';"
   # ISRM_RESET=1 starts from an empty ISRM database (the test command does).
   [ -z "$ISRM_RESET" ] || mariadb -uroot --socket="$run/mysql.sock" -e "DROP DATABASE IF EXISTS ISRM"
-  mariadb -uroot --socket="$run/mysql.sock" <"$root/004_MicrosoftInformationSecurityISRM/db/ISRM.sql"
+  mariadb -uroot --socket="$run/mysql.sock" <"$root/Microsoft.InformationSecurity.ISRM.TaskManagment/db/ISRM.sql"
 }
 
 # background NAME PORT COMMAND...: runs a server in the background and waits for its port.
@@ -40,7 +40,7 @@ background() {
 
 start_web() {
   running fastcgi && return
-  web=$root/003_MicrosoftInformationSecurityRisk/src
+  web=$root/Microsoft.InformationSecurity.RiskManagement.ISRMWeb/src
   sed -e "s|@RUN@|$run|g" -e "s|@WEB@|$web|g" "$root/scripts/nginx.conf" >"$run/nginx.conf"
   MONO_IOMAP=all fastcgi-mono-server4 --applications=/:"$web" --socket=tcp:127.0.0.1:9000 \
     --logfile="$run/fastcgi.log" --printlog >>"$run/fastcgi.log" 2>&1 &

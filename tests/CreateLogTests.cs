@@ -6,7 +6,7 @@ namespace Backend.Tests
 {
     public class CreateLogTests
     {
-        static readonly string Exe = Run.Part("001_MSITOpsDataAccess/bin/Debug/CreateLog.exe");
+        static readonly string Exe = Run.Part("MS.IT.Ops.DataAccess/bin/Debug/CreateLog.exe");
 
         static string CreateLog(string eventLogFolder, string option, string exe = null)
         {

@@ -32,7 +32,7 @@ namespace Backend.Tests
 
     public class NotificationsServiceTests
     {
-        static readonly string ServiceFolder = Run.Part("007_MicrosoftInformationSecurityISRM/bin/Debug/");
+        static readonly string ServiceFolder = Run.Part("Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService/bin/Debug/");
 
         /// <summary>Runs a build at this minute with the service's config and returns what it logged.</summary>
         static string BuildNow()
