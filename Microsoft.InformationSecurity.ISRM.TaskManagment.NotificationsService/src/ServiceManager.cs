@@ -308,7 +308,7 @@ namespace Microsoft.InformationSecurity.ISRM.TaskManagment.NotificationsService
 
     private static INotificationProcessor GetNotificationProcessor()
     {
-      var instance = default(INotificationProcessor);
+      INotificationProcessor instance = null;
 
       try
       {
